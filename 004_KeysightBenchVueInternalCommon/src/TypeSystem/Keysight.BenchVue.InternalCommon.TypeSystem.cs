@@ -1,0 +1,139 @@
+namespace Keysight.BenchVue.InternalCommon.TypeSystem
+{
+    using Keysight.BenchVue.Common.TypeSystem;
+    using System.Collections.Generic;
+    using System.Xml.Serialization;
+    using Keysight.BenchVue.Common;
+    using System.ComponentModel;
+    using Keysight.CommunicationsFabric;
+
+    public enum ByteOrder
+    {
+        /// <summary>
+        /// Description carries the short token text, and GUIText carries the label shown to users.
+        /// </summary>
+        [GUIText("Normal"), Description("NORM")]
+        NORM,
+        [GUIText("Swapped"), Description("SWAP")]
+        SWAP,
+    }
+
+    public interface IGenericTraceDataStreamInteropService<X, Y> : ITraceDataStreamInteropService
+    {
+        DataTrace<X, Y> GetTraceData(TraceDataRequestParam<X, Y> oDataRequest);
+        /// <summary>
+        /// The start and span are returned through out parameters, alongside an int result.
+        /// </summary>
+        int GetValidTraceDataIndexRange(X xstart, X xspan, out X startIndex, out X span);
+        List<string> GetAvailableMeasurements();
+        TraceMeasurements GetMeasurementsOnDataRange(X xstart, X xspan, List<string> measurementList);
+        TraceMeasurements GetMeasurements(List<string> measurementList);
+        TraceMeasurements GetMeasurements();
+        List<TraceAnnotation<X>> GetAnnotations();
+        TraceStatistics<X, Y> GetTraceStatistics();
+    }
+
+    public interface ITraceDataStreamInteropService
+    {
+        string TraceId { get; }
+        TraceInfo TraceInfo { get; }
+    }
+
+    public delegate void delegateAppStatusChange(object sender, AppEventArg appEventArg);
+    public delegate void delegateDataStreamErrorRaised(BenchVueException oExp);
+
+    /// <summary>
+    /// Members without explicit values are numbered from the previous member. Inserting or
+    /// reordering members shifts every value that follows.
+    /// </summary>
+    public enum enumAppStatus
+    {
+        eSettingChanged,
+        eDigitizerStarted,
+        eDigitizerPaused,
+        eDataLoggingStarted,
+        eDataLoggingPaused,
+        eMemUploadStarted,
+        eMemUploadPaused,
+        eWaiting4Trigger,
+        eTriggerRaised,
+        eHWDisconneted,
+        eHWConnectionResumed,
+        eInstrDataUploadStart,
+        eInstrDataUploadStatus,
+        eInstrDataUploadCancelled,
+        eInstrDataUploadEnds,
+        eWaiting4StartTime,
+        eWaiting4StartTimeEnd,
+        eMeaurementStartOnHW,
+        eMeaurementEndOnHW,
+        eAppLoaded,
+        eAppClosing,
+        eDataLogSave,
+        eNotification,
+        eAcquitionAborted,
+        eDataFileAssigned,
+        eDeviceReset,
+        eAppPopIn,
+        eAppPopOut,
+        eAppDataClear,
+        eShellMinimized,
+        eShellMaximized,
+        eMeaurementApproximation,
+        eDataSerializationStart,
+        eDataSerializationEnd,
+        eDataRefreshStart,
+        eDataRefreshEnd,
+        eAppScreenSizeModeChange,
+        eAppStateLoaded,
+        eAppBenchIndexChanged,
+        eCapturedDataStarted,
+        eScreenCapturedDataStarted,
+        eScreenCapturedDataChanged,
+        eCapturedDataDone,
+        eTraceCapturedDataChanged,
+        eAppModeChanged,
+        eHWConnectionDroppedForFrontPanelAccess,
+        eWaveformEditing,
+        eAppSizeModeChanged,
+        eHWFeatureNotSupported,
+        eAppDroppedChannelChange,
+        eHWSyncStarted,
+        eHWSynced,
+        eOperationComplete,
+        eReadInstrumentStateStarted,
+        eReadInstrumentStateEnded,
+        eHWAborted,
+        eBenchStartIgnored,
+        eHWConnectionPaused,
+        eArbPreviewGenerationStarted,
+        eArbPreviewGenerationCompleted,
+        eDragDropStarted,
+        eDragDropCompleted,
+        eHWReConnectionFailed,
+        /// <summary>
+        /// The explicit 6 gives eNone the same value as eMemUploadPaused, so the two cannot be told
+        /// apart as values or both used as switch case labels.
+        /// </summary>
+        eNone = 6,
+        /// <summary>
+        /// The numbering restarts at 63, right after eHWReConnectionFailed (62), so the members
+        /// below take 64 onward.
+        /// </summary>
+        HardwareConnectionLost = 63,
+        eMemUploadSendData2Graphics,
+        eDataLoggingDataRefreshStart,
+        eMobileStarting,
+        eMobileStopped,
+        eDeviceRefreshStarting,
+        eDeviceRefreshFinished,
+        eDeviceClearStarting,
+        eDeviceClearFinished,
+        eDataLogSplitted,
+        eTriggerSourceChanged,
+        eSetSourceValues,
+        eAcquitionProgress,
+        eDigiTriggerRaised,
+        eDigiWaiting4Trigger,
+    }
+}
