@@ -301,18 +301,16 @@ namespace Keysight.BenchVue.Common.Locator
 
 				// Attached last, so the handler only sees a finished search list.
 				AttachAssemblyResolver();
+
+				Log("Successfully attached.");
 			}
 			catch (Exception ex)
 			{
 				// Any failure in startup ends the application after a message box.
 				Log(Strings.NotInstalled + "\n\n" + ex.Message);
 				System.Windows.MessageBox.Show(Strings.NotInstalled + "\n\n" + ex.Message);
-				// Shutdown is queued rather than immediate, so the "Successfully attached" line
-				// below is still logged after a failure.
 				System.Windows.Application.Current.Shutdown();
 			}
-
-			Log("Successfully attached.");
 		}
 
 		/// <summary>
@@ -840,12 +838,10 @@ namespace Keysight.BenchVue.Common.Locator
 							if (dialogResult == System.Windows.Forms.DialogResult.OK)
 							{
 								string browserDir = dialog.SelectedPath;
-								// FolderBrowserDialog returns a folder, and File.Exists is false
-								// for folders, so this test is false for any folder picked and the
-								// prompt is shown again.
-								if (!string.IsNullOrEmpty(browserDir) && File.Exists(browserDir))
+								// FolderBrowserDialog returns the picked folder itself.
+								if (!string.IsNullOrEmpty(browserDir) && Directory.Exists(browserDir))
 								{
-									BenchVueDirectoryFullPath = Path.GetDirectoryName(browserDir);
+									BenchVueDirectoryFullPath = browserDir;
 									break;
 								}
 							}
@@ -931,9 +927,9 @@ namespace Keysight.BenchVue.Common.Locator
 
 		protected void Log(string message, params object[] args)
 		{
-			// The message is a format string even with no arguments, so text holding "{" or "}"
-			// throws here, and callers pass paths and exception text.
-			string completeMessage = string.Format("{0} {1} {2}", DateTime.Now.ToShortDateString(), DateTime.Now.ToLongTimeString(), string.Format(message, args));
+			// Only formatted when arguments are given, so paths and exception text holding "{" or
+			// "}" are logged as they are.
+			string completeMessage = string.Format("{0} {1} {2}", DateTime.Now.ToShortDateString(), DateTime.Now.ToLongTimeString(), args.Length > 0 ? string.Format(message, args) : message);
 			// The text is built even when logging is off.
 			if (IsLogEnabled)
             {

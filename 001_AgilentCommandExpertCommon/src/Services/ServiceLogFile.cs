@@ -119,7 +119,7 @@ namespace Agilent.CommandExpert.Common.Services
             StreamWriter writerRef = null;
             try
             {
-                logfileRef = OpenLogFile();
+                logfileRef = OpenLogFile(FileMode.OpenOrCreate);
                 if (logfileRef == null)
                 {
                     return;
@@ -135,6 +135,7 @@ namespace Agilent.CommandExpert.Common.Services
                     content += Environment.NewLine; // Add the last new line
                 }
                 content += text; // Add new text to the content
+                logfileRef.Position = 0; // Rewrite from the start, since content holds the old text too
                 writerRef = new StreamWriter(logfileRef);
                 writerRef.Write(content);
                 writerRef.Flush();
@@ -229,13 +230,13 @@ namespace Agilent.CommandExpert.Common.Services
         }
 
         /// <summary>
-        /// FileMode.Create creates the file if it is absent and empties it if it exists, so every
-        /// stream from here starts at length zero. FileShare.Write lets other handles open the file
+        /// FileMode.Create, the default, creates the file if it is absent and empties it if it exists;
+        /// FileMode.OpenOrCreate keeps what is there. FileShare.Write lets other handles open the file
         /// for writing only while this one is open.
         /// </summary>
-        protected FileStream OpenLogFile()
+        protected FileStream OpenLogFile(FileMode mode = FileMode.Create)
         {
-            return new FileStream(LogFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.Write);
+            return new FileStream(LogFilePath, mode, FileAccess.ReadWrite, FileShare.Write);
         }
 
         protected void AppendExceptionMessage(string title, StringBuilder builder, Exception e)

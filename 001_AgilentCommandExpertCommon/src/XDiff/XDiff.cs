@@ -734,9 +734,7 @@ namespace Agilent.CommandExpert.Common.XDiff
                         customization.GetNodeInfo(child, out key, out subKeys);
                         bool isValidKey = IsValidKey(action.Key, key);
                         bool isValidSubKey = IsValidSubKey(action.SubKey, subKeys);
-                        // Text nodes match on type and position alone; their key and subkey are
-                        // not compared here.
-                        if (child.NodeType == XmlNodeType.Text || (isValidKey && isValidSubKey))
+                        if (isValidKey && isValidSubKey)
                         {
                             if (action.Index != index)
                             {
@@ -770,6 +768,9 @@ namespace Agilent.CommandExpert.Common.XDiff
             int endChildCount = endTree != null ? endTree.Children.Count : 0;
 
             int i, j;
+            // Position in endTree.Children of the last kept match; a match before it is out of
+            // order, so that child is removed and inserted again.
+            int lastMatch = -1;
 
             // Construct list of nodes in start tree from hash
             // Later nodes are removed
@@ -797,9 +798,8 @@ namespace Agilent.CommandExpert.Common.XDiff
                 Node startNode = startTree.Children[i];
                 if (startNode.Match != null)
                 {
-                    // Make sure match is still valid.
-                    // Match order needs to be updated for actions reordering.
-                    if (startNode.Match.Parent == endTree)
+                    // Make sure match is still valid and keeps the sibling order.
+                    if (startNode.Match.Parent == endTree && endTree.Children.IndexOf(startNode.Match) > lastMatch)
                     {
                         endMatch = startNode.Match;
                     }
@@ -812,13 +812,12 @@ namespace Agilent.CommandExpert.Common.XDiff
                 if (endMatch == null)
                 {
                     // Find match (unique match already attempted)
-                    for (j = 0; j < endChildCount; j++)
+                    for (j = lastMatch + 1; j < endChildCount; j++)
                     {
                         Node endNode = endTree.Children[j];
                         if (endNode.Match != null)
                         {
                             // Make sure match is still valid
-                            // Match order needs to be updated for actions reordering.
                             if (endNode.Match.Parent == startTree)
                             {
                                 continue;
@@ -858,6 +857,10 @@ namespace Agilent.CommandExpert.Common.XDiff
 
                     // remove node from start hash for better calculation of node indexes
                     startTreeHash[startNode.NodeHashCode].Remove(startNode);
+                }
+                else
+                {
+                    lastMatch = endTree.Children.IndexOf(endMatch);
                 }
             }
 
@@ -906,8 +909,8 @@ namespace Agilent.CommandExpert.Common.XDiff
             {
                 Node endNode = endTree.Children[i];
                 // With startTree null, every end child is inserted even if the global pass matched
-                // it.
-                if (endNode.Match == null || startTree == null)
+                // it; so is one whose global match lies under another parent.
+                if (endNode.Match == null || startTree == null || endNode.Match.Parent != startTree)
                 {
                     // Adding node to start tree and hash for more efficient/accurate node index calculation
                     List<Node> nodes;
@@ -990,8 +993,7 @@ namespace Agilent.CommandExpert.Common.XDiff
         /// <summary>
         /// Places the new node among the parent's children. The first loop finds the node after
         /// which to insert by counting same-key siblings up to action.Index. The second loop then
-        /// overwrites that choice with the sibling just before SuggestedOverallIndex, so the
-        /// suggested position wins whenever it is greater than 0.
+        /// replaces that choice with the sibling just before SuggestedOverallIndex, or none for 0.
         /// </summary>
         private static void InsertChild(XmlNode node, XmlNode child, XDiffAction action, XDiffCustomization customization)
         {
@@ -1016,6 +1018,7 @@ namespace Agilent.CommandExpert.Common.XDiff
                     }
                 }
                 // Process suggested index for insert position
+                previousSibling = null;
                 for (int i = 0; i < node.Attributes.Count && i < action.SuggestedOverallIndex; i++)
                 {
                     previousSibling = node.Attributes[i];
@@ -1051,6 +1054,7 @@ namespace Agilent.CommandExpert.Common.XDiff
                     }
                 }
                 // Process suggested index for insert position
+                previousSibling = null;
                 for (int i = 0; i < node.ChildNodes.Count && i < action.SuggestedOverallIndex; i++)
                 {
                     previousSibling = node.ChildNodes[i];
