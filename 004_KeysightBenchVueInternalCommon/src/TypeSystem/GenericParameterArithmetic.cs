@@ -204,8 +204,8 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         /// <summary>
         /// The value this class treats as "no value" for X. For the built-in numeric types it is
         /// zero of that exact type, for example 0.0f for float, so that it unboxes to X. For
-        /// Complex, IndexedDouble and IndexedLong it is produced from a null object. Any other X
-        /// throws BenchVueException.
+        /// Complex, IndexedDouble and IndexedLong it is default(X): zero for Complex and null for
+        /// the indexed types. Any other X throws BenchVueException.
         /// </summary>
         public static X NullValue { 
             get{
@@ -260,8 +260,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                     default:
                         if (typeof(System.Numerics.Complex) == XType || typeof(IndexedDouble) == XType || typeof(IndexedLong) == XType)
                         {
-                            object od = null;
-                            retVal = (X)od;
+                            retVal = default(X);
                         }
                         else
                             throw new BenchVueException(XType.ToString() + " Data Type is not supported !");
@@ -276,7 +275,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         /// <summary>
         /// Lowest limit for X. For IndexedDouble and IndexedLong both parts take their own minimum,
         /// which is Int32.MinValue for the first argument and the value type's minimum for the
-        /// second. Complex yields the same null-based value as NullValue rather than a number.
+        /// second. Complex yields the same zero value as NullValue.
         /// </summary>
         public static X MinValue
         {
@@ -327,8 +326,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 }
                 else if (typeof(System.Numerics.Complex) == XType)
                 {
-                    object od = null;
-                    retVal = (X)od;
+                    retVal = default(X);
                 }
                 else if (typeof(IndexedDouble) == XType)
                 {

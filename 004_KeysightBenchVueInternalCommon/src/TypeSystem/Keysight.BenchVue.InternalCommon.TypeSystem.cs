@@ -18,27 +18,6 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         SWAP,
     }
 
-    public interface IGenericTraceDataStreamInteropService<X, Y> : ITraceDataStreamInteropService
-    {
-        DataTrace<X, Y> GetTraceData(TraceDataRequestParam<X, Y> oDataRequest);
-        /// <summary>
-        /// The start and span are returned through out parameters, alongside an int result.
-        /// </summary>
-        int GetValidTraceDataIndexRange(X xstart, X xspan, out X startIndex, out X span);
-        List<string> GetAvailableMeasurements();
-        TraceMeasurements GetMeasurementsOnDataRange(X xstart, X xspan, List<string> measurementList);
-        TraceMeasurements GetMeasurements(List<string> measurementList);
-        TraceMeasurements GetMeasurements();
-        List<TraceAnnotation<X>> GetAnnotations();
-        TraceStatistics<X, Y> GetTraceStatistics();
-    }
-
-    public interface ITraceDataStreamInteropService
-    {
-        string TraceId { get; }
-        TraceInfo TraceInfo { get; }
-    }
-
     public delegate void delegateAppStatusChange(object sender, AppEventArg appEventArg);
     public delegate void delegateDataStreamErrorRaised(BenchVueException oExp);
 

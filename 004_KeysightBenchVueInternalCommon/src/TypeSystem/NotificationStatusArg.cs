@@ -1,7 +1,5 @@
 using Keysight.BenchVue.Common.TypeSystem;
 using Keysight.CommunicationsFabric.Protocol;
-using Keysight.MobileX.App;
-using Keysight.MobileX.AppLibrary;
 using System;
 
 namespace Keysight.BenchVue.InternalCommon.TypeSystem

@@ -611,9 +611,9 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             get
             {
                 string strModuleName = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                // Keeps the directory including its trailing backslash, so a bare file name can be
+                // Keeps the directory including its trailing separator, so a bare file name can be
                 // appended.
-                strModuleName = strModuleName.Substring(0, strModuleName.LastIndexOf('\\')) + "\\";
+                strModuleName = Path.GetDirectoryName(strModuleName) + Path.DirectorySeparatorChar;
                 return strModuleName;
             }
         }
@@ -623,7 +623,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             get
             {
                 string strModuleName = System.Reflection.Assembly.GetEntryAssembly().Location;
-                strModuleName = strModuleName.Substring(0, strModuleName.LastIndexOf('\\')) + "\\";
+                strModuleName = Path.GetDirectoryName(strModuleName) + Path.DirectorySeparatorChar;
                 return strModuleName;
             }
         }
@@ -742,8 +742,8 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
 
         /// <summary>
         /// Passing a different model number changes the static ModelNo but does not clear the
-        /// cache. Data for the new model is parsed only if no load has succeeded yet, so a model
-        /// switch usually needs Refresh first. Returns null when the model is unknown.
+        /// cache. Data for a model not yet cached is parsed from the file and added to the cache.
+        /// Returns null when the model is unknown.
         /// </summary>
         public InstStaticData GetInstStaticData(string modelNo = "")
         {
@@ -751,7 +751,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             {
                 ModelNo = modelNo;
             }
-            if (!_bInit)
+            if (!_bInit || !_InstStaticData.ContainsKey(ModelNo))
             {
                 LoadStaticData();
             }

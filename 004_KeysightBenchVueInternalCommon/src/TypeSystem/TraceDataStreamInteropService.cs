@@ -23,6 +23,9 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         X[] GetTraceXData(TraceDataRequestParam<X, Y> oDataRequest);
         DataTrace<X, Y> GetTraceData();
         
+        /// <summary>
+        /// The start and span are returned through out parameters, alongside an int result.
+        /// </summary>
         int GetValidTraceDataIndexRange(X xstart, X xspan, out X startIndex, out X span);
         
         List<string> GetAvailableMeasurements();
@@ -114,9 +117,9 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                     {
                         oTrace = this.GetTraceData(oDataRequest);
                     }
-                    // The whole request payload is echoed back under this key so the caller can
-                    // match the reply to its request.
-                    results.Add("TraceDataRequestParam", parms.Payload);
+                    // The request is echoed back under this key so the caller can match the reply
+                    // to its request.
+                    results.Add("TraceDataRequestParam", parms.Payload["TraceDataRequestParam"]);
                 }
                 else
                 {

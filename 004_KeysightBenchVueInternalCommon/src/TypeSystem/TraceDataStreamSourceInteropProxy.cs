@@ -92,6 +92,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             get
             {
                 var args = new ArgMap();
+                args.Add("TraceId", _TraceId);
                 ArgMap retVal = _CommManager.CallWait(_CommManager.ServiceNode, _SourceName, _TraceId + "DataStreamInteropGetTraceInfo", args, Constant.DefaultKFCallTimeout);
                 TraceInfo oTraceInfo = null;
                 if (retVal.ContainsKey(_TraceId + "DataStreamInteropGetTraceInfo"))
@@ -115,6 +116,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             get
             {
                 var args = new ArgMap();
+                args.Add("TraceId", _TraceId);
                 ArgMap retVal = _CommManager.CallWait(_CommManager.ServiceNode, _SourceName, _TraceId + "DataStreamInteropGetTraceLength", args, Constant.DefaultKFCallTimeout);
                 long lLength = 0;
                 if (retVal.ContainsKey(_TraceId + "DataStreamInteropGetTraceLength"))

@@ -263,6 +263,8 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
 
         private void WriteDebug(string function, params object[] values)
         {
+            // One line per call; byte arrays are shown as ASCII and newlines escaped.
+            DebugWriter.WriteLine(string.Format("{0}\t\t{1}\t\t{2}\t\t{3}", DateTime.Now.ToString("HH:mm:ss.fff"), Thread.CurrentThread.ManagedThreadId, function, string.Join(", ", values.Select(v => v is byte[] ? Encoding.ASCII.GetString((byte[])v) : v))).Replace("\n", "\\n"));
         }
 
         private void CloseDebugFile()
@@ -390,9 +392,9 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
             Socket = new TcpClient();
             IAsyncResult result = Socket.BeginConnect(iphostname, port, null, null);
 
-            // Waits at most connectTimeout milliseconds. On timeout the client is closed, which
-            // abandons the pending connect.
-            bool success = result.AsyncWaitHandle.WaitOne(connectTimeout, true);
+            // Waits at most connectTimeout milliseconds. On timeout or refusal the client is closed,
+            // which abandons the pending connect.
+            bool success = result.AsyncWaitHandle.WaitOne(connectTimeout, true) && Socket.Connected;
 
             // Connection failed.
             if (!success)
