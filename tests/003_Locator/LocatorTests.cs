@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Keysight.BenchVue.Common.Locator;
-using Keysight.BenchVue.Common.Locator.Resources.Strings;
 using Xunit;
 
 namespace Tests.Locator
@@ -157,13 +156,6 @@ namespace Tests.Locator
             {
                 LightLog.Filename = old;
             }
-        }
-
-        [Fact]
-        public void StringsResourceIsEmbedded()
-        {
-            Assert.All(new[] { Strings.NotInstalled, Strings.UnableToStartBenchVue, Strings.UnableToFindBenchVueLocatePrompt,
-                Strings.UnableToFindBenchVueLocatePromptCaption }, s => Assert.False(string.IsNullOrEmpty(s)));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Resources;
 
 namespace Keysight.BenchVue.Common.Locator.Resources.Strings
@@ -6,14 +5,14 @@ namespace Keysight.BenchVue.Common.Locator.Resources.Strings
 	/// <summary>
 	/// Strongly-typed access to the Strings.resx resources.
 	/// </summary>
-	public class Strings
+	internal class Strings
 	{
 		private static ResourceManager resourceMan;
 
 		/// <summary>
 		/// The cached ResourceManager of this class.
 		/// </summary>
-		public static ResourceManager ResourceManager
+		internal static ResourceManager ResourceManager
 		{
 			get
 			{
@@ -23,17 +22,12 @@ namespace Keysight.BenchVue.Common.Locator.Resources.Strings
 			}
 		}
 
-		/// <summary>
-		/// Culture used for lookups; null uses the current UI culture.
-		/// </summary>
-		public static CultureInfo Culture { get; set; }
+		internal static string NotInstalled { get { return ResourceManager.GetString("NotInstalled"); } }
 
-		public static string NotInstalled { get { return ResourceManager.GetString("NotInstalled", Culture); } }
+		internal static string UnableToStartBenchVue { get { return ResourceManager.GetString("UnableToStartBenchVue"); } }
 
-		public static string UnableToStartBenchVue { get { return ResourceManager.GetString("UnableToStartBenchVue", Culture); } }
+		internal static string UnableToFindBenchVueLocatePrompt { get { return ResourceManager.GetString("UnableToFindBenchVueLocatePrompt"); } }
 
-		public static string UnableToFindBenchVueLocatePrompt { get { return ResourceManager.GetString("UnableToFindBenchVueLocatePrompt", Culture); } }
-
-		public static string UnableToFindBenchVueLocatePromptCaption { get { return ResourceManager.GetString("UnableToFindBenchVueLocatePromptCaption", Culture); } }
+		internal static string UnableToFindBenchVueLocatePromptCaption { get { return ResourceManager.GetString("UnableToFindBenchVueLocatePromptCaption"); } }
 	}
 }
