@@ -16,9 +16,8 @@ namespace Agilent.CommandExpert.Common {
 		}
 
 		public static string GetBuildDate(Assembly asm) {
-			// The date comes from the file's creation time and the time from its last write time,
-			// so copying the file can change either.
-			return new FileInfo(asm.Location).CreationTime.ToString( "MMM d, yyyy" );
+			// Like the time, the date comes from the file's last write time, which a copy keeps.
+			return new FileInfo(asm.Location).LastWriteTime.ToString( "MMM d, yyyy" );
 		}
 
 		public static string GetBuildNumber() {

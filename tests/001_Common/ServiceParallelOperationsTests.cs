@@ -14,7 +14,7 @@ namespace Tests.Common
             public readonly ManualResetEvent Started = new ManualResetEvent(false);
             public int Runs, ThreadId;
             public string Call;
-            public volatile bool Busy, Cancel;
+            public volatile bool Busy, Cancel, Fail;
             public bool CancelFlag { get { return Cancel; } set { Cancel = value; } }
             public bool IsBusy { get { return Busy; } set { Busy = value; } }
             public bool IsComplete { get; set; }
@@ -36,6 +36,8 @@ namespace Tests.Common
                 ThreadId = Thread.CurrentThread.ManagedThreadId;
                 Call = methodName + parameters[0];
                 Started.Set();
+                if (Fail)
+                    throw new InvalidOperationException("failed");
                 while (!Cancel)
                     Thread.Sleep(1);
                 Busy = false;
@@ -59,6 +61,16 @@ namespace Tests.Common
             Assert.True(ServiceParallelOperations.CancelAndWait(op, 5000));
             Assert.False(op.IsBusy);
             Assert.Equal(1, op.Runs);
+        }
+
+        [Fact]
+        public void FailedOperationCanBeStartedAgain()
+        {
+            var op = new Operation { Fail = true };
+            ServiceParallelOperations.Start(op, "Run", new List<object> { 1 });
+            Assert.True(SpinWait.SpinUntil(() => op.Runs == 1 && !op.IsBusy, 5000));
+            ServiceParallelOperations.Start(op, "Run", new List<object> { 2 });
+            Assert.True(SpinWait.SpinUntil(() => op.Runs == 2, 5000));
         }
 
         [Fact]

@@ -53,6 +53,10 @@ namespace Tests.Common
                 while (undo.UndoCount > 0)
                     undo.Undo();
                 Assert.Equal("n4", item.Name);
+                item.Name = "new";
+                undo.Redo();
+                Assert.Equal("new", item.Name);
+                Assert.Equal(0, undo.RedoCount);
             }
             finally
             {

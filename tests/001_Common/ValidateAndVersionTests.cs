@@ -41,5 +41,13 @@ namespace Tests.Common
             Assert.Equal(new[] { 1, 0, 1 }, new[] { major, minor, build });
             Assert.Equal("2.9.3", VersionHelper.GetBuildVersion(typeof(FactAttribute).Assembly));
         }
+
+        [Fact]
+        public void BugReportLinkNamesAddressAndSubject()
+        {
+            var link = new System.Uri(Definitions.BugEmailURI);
+            Assert.Equal(Definitions.BugEmailAddress, link.UserInfo + "@" + link.Host);
+            Assert.StartsWith("?subject=", link.Query);
+        }
     }
 }

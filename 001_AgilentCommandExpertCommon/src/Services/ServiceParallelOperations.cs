@@ -153,8 +153,8 @@ namespace Agilent.CommandExpert.Common.Services
       if (args == null)
         return;
 
-      // Any exception is swallowed. Clearing IsBusy and IsComplete after a failure is left to the
-      // context's own Start.
+      // Any exception is swallowed; IsBusy is cleared so that a later Start can run the operation
+      // again.
       try
       {
         // Lowers the priority so long operations compete less with the interface thread. This
@@ -168,6 +168,7 @@ namespace Agilent.CommandExpert.Common.Services
         // this point.  The UpdateProgress method of the ISupportParallelOperations
         // implementation (context) may throw an exception back from the monitoring
         // application.  
+        args._context.IsBusy = false;
       }
     }
     

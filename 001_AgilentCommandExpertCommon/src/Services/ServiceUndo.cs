@@ -289,6 +289,8 @@ namespace Agilent.CommandExpert.Common.Services
         /// </summary>
         protected void AddUndoMomento(Momento m)
         {
+            // A new change makes the undone changes stale, so they can no longer be redone.
+            m_stackRedo.Clear();
             // While a group is open, changes collect in m_undoGroup and reach the undo stack only
             // at EndUndoGroup.
             if (_createUndoGroup)

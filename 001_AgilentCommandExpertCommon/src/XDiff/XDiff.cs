@@ -1040,11 +1040,11 @@ namespace Agilent.CommandExpert.Common.XDiff
                 for (int i = 0; i < node.ChildNodes.Count && index < action.Index; i++)
                 {
                     previousSibling = node.ChildNodes[i];
-                    if (action.NodeType == child.NodeType)
+                    if (action.NodeType == previousSibling.NodeType)
                     {
                         string key;
                         List<string> subKeys;
-                        customization.GetNodeInfo(child, out key, out subKeys);
+                        customization.GetNodeInfo(previousSibling, out key, out subKeys);
                         bool isValidKey = IsValidKey(action.Key, key);
                         bool isValidSubKey = IsValidSubKey(action.SubKey, subKeys);
                         if (isValidKey && isValidSubKey)
