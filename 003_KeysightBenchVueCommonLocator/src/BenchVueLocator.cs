@@ -713,9 +713,8 @@ namespace Keysight.BenchVue.Common.Locator
 		protected void DetermineBenchVueInstallDir()
 		{
 			// Each failed branch moves AssemblyResolveType forward through the fallback order and
-			// the loop runs again. When the current type is last in the order, the type does not
-			// change. Only UserPrompt can end the loop without success, by clearing
-			// IsResolveTypeValid.
+			// the loop runs again. The loop ends without success when IsResolveTypeValid is
+			// cleared: by UserPrompt, or by a failed type with no next type in the order.
 			while (IsResolveTypeValid)
 			{
 				if (AssemblyResolveType == AssemblyResolveType.Auto)
@@ -883,18 +882,23 @@ namespace Keysight.BenchVue.Common.Locator
 			catch
 			{
 				string query = "SELECT ExecutablePath, ProcessID FROM Win32_Process";
-				ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-
-				foreach (ManagementObject mgmt in searcher.Get())
+				using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+				using (ManagementObjectCollection results = searcher.Get())
 				{
-					object processId = mgmt["ProcessID"];
-					object executablePath = mgmt["ExecutablePath"];
-  					if (executablePath != null)
+					foreach (ManagementObject mgmt in results)
 					{
-						// Compared as text because WMI returns the id boxed as a number of another
-						// type.
-						if (processId.ToString() == process.Id.ToString())
-							return executablePath.ToString();
+						using (mgmt)
+						{
+							object processId = mgmt["ProcessID"];
+							object executablePath = mgmt["ExecutablePath"];
+							if (executablePath != null)
+							{
+								// Compared as text because WMI returns the id boxed as a number of another
+								// type.
+								if (processId.ToString() == process.Id.ToString())
+									return executablePath.ToString();
+							}
+						}
 					}
 				}
 			}
@@ -1018,8 +1022,7 @@ namespace Keysight.BenchVue.Common.Locator
 					int index = -1;
 					for (int i = 0; i < AssemblyResolveFallbackOrder.Length; ++i)
 					{
-						// A type not in the order leaves index at -1, and the type does not
-						// change.
+						// A type not in the order leaves index at -1, so no type is left to try.
 						if (AssemblyResolveFallbackOrder[i] == AssemblyResolveType)
 						{
 							index = i + 1;
@@ -1027,10 +1030,15 @@ namespace Keysight.BenchVue.Common.Locator
 						}
 					}
 
-					// Stops at the last entry: index equals Length and nothing changes.
+					// At the last entry index equals Length; with no type left to try, the search
+					// has failed and DetermineBenchVueInstallDir stops.
 					if (index >= 0 && index < AssemblyResolveFallbackOrder.Length)
 					{
 						AssemblyResolveType = AssemblyResolveFallbackOrder[index];
+					}
+					else
+					{
+						IsResolveTypeValid = false;
 					}
 				}
 			}
@@ -1332,9 +1340,16 @@ namespace Keysight.BenchVue.Common.Locator
 					// Try to populate assembly info if not already done so.
 					if (info.AssemblyName == null)
 					{
-						// Throws for files that are not managed assemblies; that aborts this
-						// request, and the entry is read again on the next one.
-						info.AssemblyName = AssemblyName.GetAssemblyName(info.PathName);
+						// Throws for files that are not managed assemblies; such a file is skipped
+						// and read again on the next request.
+						try
+						{
+							info.AssemblyName = AssemblyName.GetAssemblyName(info.PathName);
+						}
+						catch (BadImageFormatException)
+						{
+							continue;
+						}
 					}
 
 					AssemblyName assemblyName = info.AssemblyName;
@@ -1377,7 +1392,7 @@ namespace Keysight.BenchVue.Common.Locator
 							// Candidate must be either system-agnostic (MSIL)
 							// or precisely what we are looking for.
 							isMatched = isMatched &&
-								(Environment.Is64BitProcess &&
+								((Environment.Is64BitProcess &&
 								  (assemblyName.ProcessorArchitecture == ProcessorArchitecture.Amd64 ||
 								   assemblyName.ProcessorArchitecture == ProcessorArchitecture.MSIL ||
 								   assemblyName.ProcessorArchitecture == ProcessorArchitecture.IA64)
@@ -1386,7 +1401,7 @@ namespace Keysight.BenchVue.Common.Locator
 								(!Environment.Is64BitProcess &&
 								   (assemblyName.ProcessorArchitecture == ProcessorArchitecture.X86 ||
 									assemblyName.ProcessorArchitecture == ProcessorArchitecture.MSIL)
-								);
+								));
 
 							// 64 bit process section END
 

@@ -15,6 +15,7 @@ namespace Tests.Locator
         public void Walk() { WalkAssemblyFolders(); }
         public string Resolve(string name) { return ResolveAssembly(name); }
         public void Fallback() { FallbackOnAssemblyResolve(); }
+        public bool Valid { get { return IsResolveTypeValid; } }
         public bool Bool(string value) { return ToBoolean(value); }
         public void Write(string message) { Log(message); }
     }
@@ -117,15 +118,17 @@ namespace Tests.Locator
         }
 
         [Theory]
-        [InlineData(AssemblyResolveType.Auto, true, AssemblyResolveType.Directory)]
-        [InlineData(AssemblyResolveType.EnvironmentVariable, true, AssemblyResolveType.UserPrompt)]
-        [InlineData(AssemblyResolveType.UserPrompt, true, AssemblyResolveType.UserPrompt)]
-        [InlineData(AssemblyResolveType.Auto, false, AssemblyResolveType.Auto)]
-        public void FallbackMovesAlongOrder(AssemblyResolveType from, bool allow, AssemblyResolveType to)
+        [InlineData(AssemblyResolveType.Auto, true, AssemblyResolveType.Directory, true)]
+        [InlineData(AssemblyResolveType.EnvironmentVariable, true, AssemblyResolveType.UserPrompt, true)]
+        [InlineData(AssemblyResolveType.UserPrompt, true, AssemblyResolveType.UserPrompt, false)]
+        [InlineData(AssemblyResolveType.Auto, false, AssemblyResolveType.Auto, true)]
+        public void FallbackMovesAlongOrder(AssemblyResolveType from, bool allow, AssemblyResolveType to, bool valid)
         {
             var l = new TestLocator { AssemblyResolveType = from, AllowFallbackResolveType = allow };
             l.Fallback();
             Assert.Equal(to, l.AssemblyResolveType);
+            // With no type left to try, the search in DetermineBenchVueInstallDir ends.
+            Assert.Equal(valid, l.Valid);
         }
 
         [Theory]
