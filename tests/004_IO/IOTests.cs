@@ -39,6 +39,8 @@ namespace Tests.InternalCommonIO
                 Assert.Equal(InstrumentListener.Identity + "\n", io.Read(100, false));
                 io.Write("*IDN?");
                 Assert.Equal(InstrumentListener.Identity, io.ReadLine());
+                io.Write("*IDN?");
+                Assert.Equal(InstrumentListener.Identity + "\n", io.ReadSocketLineX());
                 byte[] data = { 0, 10, 35, 255, 44 };
                 io.WriteBinary(Encoding.ASCII.GetBytes("DATA ").Concat(IO.GetBinaryDefiniteSizeBlockHeader(data.Length)).Concat(data).Concat(new byte[] { 10 }).ToArray());
                 io.Write("DATA?");
@@ -157,6 +159,10 @@ namespace Tests.InternalCommonIO
                 Assert.Equal("10", io.Query("FREQ?"));
                 io.ReceiveTimeout = 300;
                 Assert.ThrowsAny<IOException>(() => io.ReadLine());
+                io.bDisableTerminationChar = true;
+                Assert.ThrowsAny<IOException>(() => io.ReadBinary(5));
+                io.bDisableTerminationChar = false;
+                Assert.Equal("10", io.Query("FREQ?"));
                 // Close's FinalReleaseComObject throws for a session that is not a COM object.
                 Assert.IsType<ArgumentException>(Record.Exception(() => io.Close()));
                 Assert.False(io.Connected);

@@ -77,6 +77,7 @@ namespace Tests.InternalCommonTypeSystem
                 app.RegisterTrace(id, new TestTrace(id));
             app.UnRegisterTrace("T1");
             AppDataStreamSourceInteropProxy client = new AppDataStreamSourceInteropProxy("AppJob1");
+            Assert.Equal("Application Data Streaming Source service is not available", Assert.ThrowsAny<Exception>(() => new AppDataStreamSourceInteropProxy("NoSuchApp")).Message);
             Assert.Null(new ApplicationInteropServiceProxy().GetInteropService(InteropsServiceType.OTraceDataStreams, "AppJob1"));
             Assert.Equal(new[] { "T2", "T10" }, client.GetTraceIds());
             Assert.Equal("T10", client.GetTraceInfo("T10").TraceId);

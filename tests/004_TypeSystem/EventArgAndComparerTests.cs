@@ -38,7 +38,9 @@ namespace Tests.InternalCommonTypeSystem
             NotificationStatusArg note = new NotificationStatusArg("Done", false);
             Assert.Equal(Tuple.Create("Done", (object)(int)enumAppStatus.eNotification), Tuple.Create(note.StrNotification, note.ToArgMap()["enumAppStatus"]));
             Assert.Equal("3:07:09.1234  Done", new NotificationStatusArg("Done", new DateTime(2020, 1, 2, 15, 7, 9).AddTicks(1234000).ToBinary()).StrNotification);
-            Assert.Throws<InvalidCastException>(() => new SettingChangeEvent("F", "B", "S", 1.5f).ToArgMap());
+            Assert.Equal(1.5, new SettingChangeEvent("F", "B", "S", 1.5f).ToArgMap()["NewValue"]);
+            Assert.Equal(200, new SettingChangeEvent("F", "B", "S", (byte)200).ToArgMap()["NewValue"]);
+            Assert.NotEqual((int)enumAppStatus.eMemUploadPaused, new AppEventArg(enumAppStatus.eNone).ToArgMap()["enumAppStatus"]);
         }
 
         [Fact]
@@ -53,8 +55,9 @@ namespace Tests.InternalCommonTypeSystem
         [InlineData("2", "10", -1)]
         [InlineData("abd", "abc", 1)]
         [InlineData("ab", "ab1", -1)]
-        [InlineData(null, "a", 0)]
-        [InlineData("a", null, 0)]
+        [InlineData("f20261214093000", "f20261214093001", -1)]
+        [InlineData(null, "a", -1)]
+        [InlineData("a", null, 1)]
         [InlineData("a10", "a10", 0)]
         public void ComparesRunByRun(string lhs, string rhs, int sign)
         {

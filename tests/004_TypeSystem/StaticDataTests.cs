@@ -13,7 +13,9 @@ namespace Tests.InternalCommonTypeSystem
     <SettingProperty Name='Range' Values='1|10|100' Version='2.0' />
     <SettingProperty Name='Speed' Values='Fast' Version='3.0' />
     <SettingProperty Name='Opt' Values='X' Licensed='OPT1' />
+    <SettingBlock BlockType='Math' Name='Top' />
     <SettingBlock BlockType='Function' Name='Func'>
+      <SettingBlock BlockType='Math' Name='None' />
       <SettingBlock BlockType='Function' Name='Volt|DCV'>
         <SettingProperty Name='Unit' Values='V|mV' IsArb='false' />
         <SettingProperty Name='Fine' Values='on' Licensed='OPT2' />
@@ -49,6 +51,8 @@ namespace Tests.InternalCommonTypeSystem
             Assert.Equal(Tuple.Create("M1", "CH1|CH2"), Tuple.Create(data.Name, string.Join("|", data.Channels)));
             Assert.Equal(range, string.Join("|", data.GetProperty("Range").SupportedValues));
             Assert.Equal(props, string.Join("|", data.GetAllProperties));
+            Assert.Equal("Func|Top", string.Join("|", data.GetAllBlock));
+            Assert.Equal("DCV|None|Volt", string.Join("|", data.GetSettingBlock("Func").GetAllBlock));
             SettingBlock dcv = data.GetSettingBlock("Func").GetSettingBlock("DCV");
             Assert.Equal(volt, string.Join("|", data.GetSettingBlock("Func").GetSettingBlock("Volt").GetAllBlock));
             Assert.Equal(volt, string.Join("|", dcv.GetAllBlock));

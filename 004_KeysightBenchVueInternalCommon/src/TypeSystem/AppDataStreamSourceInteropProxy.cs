@@ -34,9 +34,8 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         {
             RemoteConnection.Establish();
             _CommManager = CommunicationManager.Instance;
-            // Lookup failures are only written to the console, so construction goes on and
-            // ConnectToApplicationService runs even when _SourceName is null or the service isn't
-            // ready.
+            // Lookup failures are written to the console and thrown on, so construction fails
+            // instead of connecting to a missing or unready service.
             try
             {
                 ApplicationInteropServiceProxy aisp = new ApplicationInteropServiceProxy();
@@ -65,6 +64,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
 
             ConnectToApplicationService();

@@ -922,9 +922,8 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             else if (XType == typeof(System.Int32))
             {
                 int x = (Int32)(object)a;
-                // A long divisor whose low 32 bits are zero becomes 0 after the cast, and the
-                // division then throws DivideByZeroException.
-                int ret = x / (int)b;
+                // Divided as long, so the whole divisor counts.
+                int ret = (int)(x / b);
                 return (T)(object)ret;
             }
             else if (XType == typeof(System.Int16))

@@ -91,10 +91,9 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         eDragDropCompleted,
         eHWReConnectionFailed,
         /// <summary>
-        /// The explicit 6 gives eNone the same value as eMemUploadPaused, so the two cannot be told
-        /// apart as values or both used as switch case labels.
+        /// The explicit -1 keeps eNone apart from every status.
         /// </summary>
-        eNone = 6,
+        eNone = -1,
         /// <summary>
         /// The numbering restarts at 63, right after eHWReConnectionFailed (62), so the members
         /// below take 64 onward.

@@ -132,11 +132,15 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             {
                 appSettingsmap["NewValue"] = (string)NewValue;
             }
+            else if (NewValue.GetType().FullName == typeof(float).FullName || NewValue.GetType().FullName == typeof(decimal).FullName)
+            {
+                appSettingsmap["NewValue"] = Convert.ToDouble(NewValue);
+            }
             else
             {
-                // Any type not listed is unboxed as int, so this only succeeds for a boxed int or
-                // an enum whose underlying type is int; anything else throws InvalidCastException.
-                appSettingsmap["NewValue"] = (int)NewValue;
+                // Any other type, such as an enum or a byte, is converted to int; a type with no
+                // such conversion throws InvalidCastException.
+                appSettingsmap["NewValue"] = Convert.ToInt32(NewValue);
             }
             return appSettingsmap;
         }

@@ -66,7 +66,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         /// <summary>
         /// Reads from the current reader position until the matching SettingBlock end tag, filling
         /// this block. Returns 0 on success and -1 on argument or XML errors. Other exceptions are
-        /// only logged and still return the current code, so callers may see 0 after a failure.
+        /// logged and return -1 too.
         /// </summary>
         public virtual int LoadBlockSettings(XmlTextReader oXMLReader)
         {
@@ -99,8 +99,10 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
 
                         // The child must be read even if it is rejected below, because the
                         // recursion consumes its XML up to its end tag. Skipping it would let its
-                        // inner elements be read as if they belonged to this block.
-                        nRet = newBlock.LoadBlockSettings(oXMLReader);
+                        // inner elements be read as if they belonged to this block. An empty
+                        // element has no end tag and nothing to read.
+                        if (!oXMLReader.IsEmptyElement)
+                            nRet = newBlock.LoadBlockSettings(oXMLReader);
                         // A block with no Licensed attribute is always kept. A licensed block is
                         // kept only when its option appears in the '|' or ',' separated option
                         // list. Assigning by indexer lets a later block with the same name replace
@@ -118,7 +120,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
 
                         // Aliases reuse the filter of the primary name, so an alias is kept
                         // exactly when the primary is.
-                        for (int nCount = 1; nCount < alphaNames.Count(); nCount++)
+                        for (int nCount = 1; nCount < alphaNames.Count() && nRet == 0; nCount++)
                         {
                             blockName = alphaNames[nCount];
                             SettingBlock oAlphaBlock = new SettingBlock(blockType, blockName, _InstrVersion, _LicenseOptions);
@@ -235,6 +237,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             catch (Exception ex)
             {
                 BenchVueLogger.Instance.Log(ex.StackTrace);
+                nRet = -1;
             }
 
             return nRet;
@@ -309,7 +312,8 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                         string blockName = oXMLReader.GetAttribute("Name");
                         SettingBlock newBlock = new SettingBlock(blockType, blockName, _InstrVersion, _LicenseOptions);
 
-                        nRet = newBlock.LoadBlockSettings(oXMLReader);
+                        if (!oXMLReader.IsEmptyElement)
+                            nRet = newBlock.LoadBlockSettings(oXMLReader);
                         _Blocks[blockName] = newBlock;
                     }
                     if (oXMLReader.NodeType == XmlNodeType.Element &&
@@ -732,11 +736,13 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             catch (FileNotFoundException)
             {
                 nRet = -7005;
-                // A missing file raises an exception here instead of returning a code, and the
-                // reader is not closed on that path.
+                // A missing file raises an exception here instead of returning a code.
                 throw new BenchVueException(nRet, "File missing in installation directory : \"" + _SettingsFileName + "\"");
             }
-            if (oXMLReader != null) oXMLReader.Close();
+            finally
+            {
+                if (oXMLReader != null) oXMLReader.Close();
+            }
             return nRet;
         }
 

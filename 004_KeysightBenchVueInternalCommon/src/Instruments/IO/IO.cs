@@ -246,9 +246,11 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
             {
                 _Debug = value;
                 // Setting true creates or truncates debug_ioout_unitA.txt in the current working
-                // directory and writes a header. Setting false leaves the file open until Close.
+                // directory and writes a header, closing a file opened by an earlier true. Setting
+                // false leaves the file open until Close.
                 if (value)
                 {
+                    CloseDebugFile();
                     // Initialize debug output
 
                     // Create side logging
@@ -802,20 +804,26 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
             do
             {
                 byte[] receive = new byte[512];
-                receivecount += SocketStream.Read(receive, 0, receive.Length);
+                int count = SocketStream.Read(receive, 0, receive.Length);
+                if (count == 0)
+                {
+                    throw new Exception("Connection closed before the reply ended.");
+                }
                 if (total == null)
                 {
                     total = receive;
                 }
                 else
                 {
+                    // Only the bytes received so far are kept, so the reply stays contiguous.
                     byte[] temp = total;
-                    total = new byte[temp.Length + receive.Length];
-                    Array.Copy(temp, total, temp.Length);
-                    Array.Copy(receive, 0, total, temp.Length, receive.Length);
+                    total = new byte[receivecount + receive.Length];
+                    Array.Copy(temp, total, receivecount);
+                    Array.Copy(receive, 0, total, receivecount, count);
                 }
+                receivecount += count;
             }
-            while (total[total.Length - 1] != 10);
+            while (total[receivecount - 1] != 10);
             return Encoding.ASCII.GetString(total, 0, receivecount);
         }
 
@@ -830,7 +838,12 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
             int receivecount = 0;
             do
             {
-                receivecount += SocketStream.Read(buffer, receivecount, buffer.Length - receivecount);
+                int count = SocketStream.Read(buffer, receivecount, buffer.Length - receivecount);
+                if (count == 0)
+                {
+                    throw new Exception("Connection closed before the reply ended.");
+                }
+                receivecount += count;
             }
             while (buffer[receivecount - 1] != 10 && receivecount < readCount);
 
@@ -858,16 +871,22 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
                         // Binary data may contain the termination byte. When
                         // bDisableTerminationChar is set, the termination character is turned off
                         // for this read so it cannot end early, and the previous setting is
-                        // restored afterwards.
+                        // restored afterwards, also when the read fails.
                         if (bDisableTerminationChar)
                         {
                             isTerminationCharacterEnabled = VisaIO.IO.TerminationCharacterEnabled;
                             VisaIO.IO.TerminationCharacterEnabled = false;
                         }
-                        data = VisaIO.IO.Read(readCount);
-                        if (bDisableTerminationChar)
+                        try
                         {
-                            VisaIO.IO.TerminationCharacterEnabled = isTerminationCharacterEnabled;
+                            data = VisaIO.IO.Read(readCount);
+                        }
+                        finally
+                        {
+                            if (bDisableTerminationChar)
+                            {
+                                VisaIO.IO.TerminationCharacterEnabled = isTerminationCharacterEnabled;
+                            }
                         }
                     }
                 }
@@ -895,7 +914,12 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
             int receivecount = 0;
             do
             {
-                receivecount += SocketStream.Read(buffer, receivecount, buffer.Length - receivecount);
+                int count = SocketStream.Read(buffer, receivecount, buffer.Length - receivecount);
+                if (count == 0)
+                {
+                    throw new Exception("Connection closed before all bytes arrived.");
+                }
+                receivecount += count;
             }
             while (receivecount < readCount);
 

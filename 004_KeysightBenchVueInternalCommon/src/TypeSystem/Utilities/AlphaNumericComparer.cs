@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Numerics;
 
 namespace Keysight.BenchVue.InternalCommon.TypeSystem.Utilities
 {
@@ -14,9 +15,9 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem.Utilities
         /// </summary>
         public int Compare(string lhs, string rhs)
         {
-            // A null on either side compares equal to anything.
-            if (lhs == null) return 0;
-            if (rhs == null) return 0;
+            // A null sorts before any string.
+            if (lhs == null) return rhs == null ? 0 : -1;
+            if (rhs == null) return 1;
             int maxLines = lhs.Length;
             int maxLines2 = rhs.Length;
 
@@ -55,12 +56,12 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem.Utilities
                 string str1 = new string(chars);
                 string str2 = new string(chars2);
                 int result;
-                // Two digit runs compare by value, so "007" equals "7"; int.Parse throws on a
-                // digit run too long for an int, and char.IsDigit also accepts non-ASCII digits.
+                // Two digit runs compare by value, so "007" equals "7", at any length; char.IsDigit
+                // also accepts non-ASCII digits, which Parse rejects.
                 if (char.IsDigit(chars[0]) && char.IsDigit(chars2[0]))
                 {
-                    int num1 = int.Parse(str1);
-                    int num2 = int.Parse(str2);
+                    BigInteger num1 = BigInteger.Parse(str1);
+                    BigInteger num2 = BigInteger.Parse(str2);
                     result = num1.CompareTo(num2);
                 }
                 else
