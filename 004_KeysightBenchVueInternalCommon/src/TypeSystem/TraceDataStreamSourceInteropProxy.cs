@@ -544,11 +544,13 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             return oTraceStats;
         }
         /// <summary>
-        /// Holds nothing to release: the ManualResetEvents are not closed and the shared
-        /// CommunicationManager is left as is.
+        /// Closes the ManualResetEvents of the X and Y fetches; the shared CommunicationManager is
+        /// left as is.
         /// </summary>
         public void Dispose()
         {
+            if (_GetTraceYDataEvent != null) _GetTraceYDataEvent.Close();
+            if (_GetTraceXDataEvent != null) _GetTraceXDataEvent.Close();
         }
     }
 }

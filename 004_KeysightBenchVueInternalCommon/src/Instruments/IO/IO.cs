@@ -413,6 +413,7 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
             }
 
             // Connection success
+            Socket.EndConnect(result);
 
             // If iphostname contains an IP address
             if (IsIPAddress(iphostname))
