@@ -145,13 +145,13 @@ namespace Agilent.CommandExpert.Common.Services
         if (collect == null)
           return null;
 
-        List<Notification> errors = new List<Notification>();
+        List<Notification> warnings = new List<Notification>();
         foreach (Notification notification in collect)
         {
           if (notification.Type == MessageType.Warning)
-            errors.Add(notification);
+            warnings.Add(notification);
         }
-        return errors.ToArray();
+        return warnings.ToArray();
       }
     }
 

@@ -66,26 +66,23 @@ namespace Agilent.CommandExpert.Common.XDiff
 
             // Make unique matches. This process uses the hash as a heuristic to find good match pairs.
             // It finds exact matches.
-            Queue<Node> newNodes = new Queue<Node>();
             // First pass: whole subtrees with the same tree hash are paired, but only when a start
             // node has exactly one eligible end partner. Ambiguous candidates are left for
             // GenerateDiffActions to pair level by level.
             foreach (KeyValuePair<int, List<Node>> startHashPair in startHash)
             {
                 int hash = startHashPair.Key;
-                List<Node> startNodesSameHash;
-                // Despite their names, startNodesSameHash holds end nodes and endNodesSameHash
-                // holds start nodes; the loops below use them in that swapped sense.
-                if (endHash.TryGetValue(hash, out startNodesSameHash))
+                List<Node> endNodesSameHash;
+                if (endHash.TryGetValue(hash, out endNodesSameHash))
                 {
                     // These nodes have matches in the end
 
-                    List<Node> endNodesSameHash = startHashPair.Value;
+                    List<Node> startNodesSameHash = startHashPair.Value;
 
-                    foreach (Node startNode in endNodesSameHash)
+                    foreach (Node startNode in startNodesSameHash)
                     {
                         Node endMatchNode = null;
-                        foreach (Node endNode in startNodesSameHash)
+                        foreach (Node endNode in endNodesSameHash)
                         {
                             // An end node already claimed by an earlier start node is skipped, so
                             // each pairing stays one to one.
@@ -121,7 +118,6 @@ namespace Agilent.CommandExpert.Common.XDiff
                             // Mark as 'matched' for next stage
                             startNode.Match = endMatchNode;
                             endMatchNode.Match = startNode;
-                            newNodes.Enqueue(startNode);
                         }
                     }
                 }
