@@ -503,7 +503,6 @@ namespace Keysight.BenchVue.Common.Locator
 							// Clearing first means the config list replaces the "Dependencies"
 							// default instead of adding to it.
 							ClearLocalAssemblyDirectories();
-							var dirs = new List<string>();
 							foreach (var obj in dirObjs)
 							{
 								string dir = (string) obj;
@@ -608,8 +607,7 @@ namespace Keysight.BenchVue.Common.Locator
 			get
 			{
 				// Throws when there is no entry assembly.
-				string entry = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-				return entry;
+				return Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 			}
 		}
 
@@ -660,7 +658,7 @@ namespace Keysight.BenchVue.Common.Locator
 					DateTime startTime = DateTime.Now;
 
 					bool wasServiceRunning = false;
-					bool wazShellRunning = false;
+					bool wasShellRunning = false;
 					bool timedout = false;
 
 					do
@@ -676,15 +674,15 @@ namespace Keysight.BenchVue.Common.Locator
 						wasServiceRunning = isServiceRunning;
 
 						bool isShellRunning = BenchVueLocatorHelper.IsBenchVueShellProcessRunning();
-						if (wazShellRunning && !isShellRunning)
+						if (wasShellRunning && !isShellRunning)
 						{
 							// was running before, but not running anymore. 
 							timedout = true;
 							break;
 						}
-						wazShellRunning = isShellRunning;
+						wasShellRunning = isShellRunning;
 
-						if ((wasServiceRunning && wazShellRunning) == true)
+						if ((wasServiceRunning && wasShellRunning) == true)
 						{
 							break;
 						}
@@ -1111,8 +1109,8 @@ namespace Keysight.BenchVue.Common.Locator
 
 
 				// Default search path: the Common folder two levels above the entry executable.
-				string temp = Path.Combine(entryDir, "..\\..\\");
-				AssemblySearchPaths = new string[] { Path.Combine(temp, "Common") };
+				string benchVueDir = Path.Combine(entryDir, "..\\..\\");
+				AssemblySearchPaths = new string[] { Path.Combine(benchVueDir, "Common") };
 			}
 
 			// get assembly name of the entry assembly.
@@ -1309,21 +1307,21 @@ namespace Keysight.BenchVue.Common.Locator
 			bool doMatchPublicKey = MatchPublicKey;
 
 			// Throws on a malformed name; the handler's catch logs it.
-			AssemblyName resolveAssemlyName = new AssemblyName(assemblyFullName);
+			AssemblyName resolveAssemblyName = new AssemblyName(assemblyFullName);
 
-			if (resolveAssemlyName.Version == null)
+			if (resolveAssemblyName.Version == null)
 			{
 				doMatchVersion = false;
 			}
 
 			// Culture is only compared when the request names one, so a request without culture
 			// matches any.
-			if (resolveAssemlyName.CultureInfo == null)
+			if (resolveAssemblyName.CultureInfo == null)
 			{
 				doMatchCulture = false;
 			}
 
-			if (resolveAssemlyName.GetPublicKey() == null)
+			if (resolveAssemblyName.GetPublicKey() == null)
 			{
 				doMatchPublicKey = false;
 			}
@@ -1335,7 +1333,7 @@ namespace Keysight.BenchVue.Common.Locator
 			{
 				// Name comparison ignores case; the first candidate that passes every check is
 				// returned.
-				if (string.Compare(resolveAssemlyName.Name, info.NameWithoutExtension, true) == 0)
+				if (string.Compare(resolveAssemblyName.Name, info.NameWithoutExtension, true) == 0)
 				{
 					// Try to populate assembly info if not already done so.
 					if (info.AssemblyName == null)
@@ -1376,14 +1374,14 @@ namespace Keysight.BenchVue.Common.Locator
 						{
 							// Version is only dereferenced when doMatchVersion is true, which
 							// requires it to be non-null.
-							isMatched = (doMatchVersion == false) || (resolveAssemlyName.Version.Equals(assemblyName.Version));
+							isMatched = (doMatchVersion == false) || (resolveAssemblyName.Version.Equals(assemblyName.Version));
 
 							if (doMatchCulture)
-								isMatched = isMatched && (resolveAssemlyName.CultureInfo.Equals(assemblyName.CultureInfo));
+								isMatched = isMatched && (resolveAssemblyName.CultureInfo.Equals(assemblyName.CultureInfo));
 
 							if (doMatchPublicKey)
 							{
-								byte[] bytes = resolveAssemlyName.GetPublicKey();
+								byte[] bytes = resolveAssemblyName.GetPublicKey();
 								isMatched = isMatched && bytes.SequenceEqual(assemblyName.GetPublicKey());
 							}
 
@@ -1409,7 +1407,7 @@ namespace Keysight.BenchVue.Common.Locator
 						else
 						{
 							// All three parts are requested, so the whole name must be equal.
-							isMatched = assemblyName.Equals(resolveAssemlyName);
+							isMatched = assemblyName.Equals(resolveAssemblyName);
 						}
 
 						if (isMatched)
