@@ -1142,9 +1142,9 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
             string writeCommand;
             float[] readfloats;
             object[] obj;
-            string xx;
-            char xxx;
-            int xxxx;
+            string firstItem;
+            char digitCountChar;
+            int digitCount;
 
             lock (Lock)
             {
@@ -1172,16 +1172,16 @@ namespace Keysight.BenchVue.InternalCommon.Instruments.IO
                         if (obj.Length > 0 && obj[0].ToString().Contains('#'))
                         {
                             // Get indefinite binary.
-                            xx = obj[0].ToString().Trim(new char[] { '#' });
-                            xxx = xx[0];
+                            firstItem = obj[0].ToString().Trim(new char[] { '#' });
+                            digitCountChar = firstItem[0];
                             // Convert.ToInt16 throws FormatException if the character after '#' is
                             // not a digit.
-                            xxxx = Convert.ToInt16(xxx.ToString(), 10);
+                            digitCount = Convert.ToInt16(digitCountChar.ToString(), 10);
                             // remove the # and replace with empty space.
-                            xx = xx.Substring(xxxx + 1);
-                            if (!string.IsNullOrEmpty(xx.Trim()))
+                            firstItem = firstItem.Substring(digitCount + 1);
+                            if (!string.IsNullOrEmpty(firstItem.Trim()))
                             {
-                                obj[0] = float.Parse(xx);
+                                obj[0] = float.Parse(firstItem);
                             }
                         }
                         readfloats = new float[obj.Length];
