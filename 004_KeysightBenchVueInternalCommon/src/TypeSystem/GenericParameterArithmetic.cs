@@ -288,40 +288,40 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                     // Double.MinValue is the most negative finite double, about -1.8e308, not the
                     // smallest positive one.
                     Double d = Double.MinValue;
-                    object od = (object)d;
+                    object od = d;
                     retVal = (X)od;
                 }
                 else if (XType == typeof(System.Single))
                 {
                     float d = Single.MinValue;
-                    object od = (object)d;
+                    object od = d;
                     retVal = (X)od;
                 }
                 else if (XType == typeof(decimal))
                 {
 
                     decimal d = Decimal.MinValue;
-                    object od = (object)d;
+                    object od = d;
                     retVal = (X)od;
                 }
                 else if (XType == typeof(int))
                 {
                     int d = Int32.MinValue;
-                    object od = (object)d;
+                    object od = d;
                     retVal = (X)od;
                 }
                 else if (XType == typeof(short))
                 {
 
-                    short d = Int16.MinValue; ;
-                    object od = (object)d;
+                    short d = Int16.MinValue;
+                    object od = d;
                     retVal = (X)od;
                 }
                 else if (XType == typeof(long))
                 {
 
-                    long d = Int64.MinValue; ;
-                    object od = (object)d;
+                    long d = Int64.MinValue;
+                    object od = d;
                     retVal = (X)od;
                 }
                 else if (typeof(System.Numerics.Complex) == XType)
@@ -432,11 +432,11 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             if (XType == typeof(System.Numerics.Complex))
                 throw new BenchVueException(XType.ToString() + " Data Type is not supported !");
             else if (XType == typeof(System.Double))
-                return (T)(object)(Double)((Double)(object)a + (Double)(object)b);
+                return (T)(object)((Double)(object)a + (Double)(object)b);
             else if (XType == typeof(System.Single))
-                return (T)(object)(float)((float)(object)a + (float)(object)b);
+                return (T)(object)((float)(object)a + (float)(object)b);
             else if (XType == typeof(System.Decimal))
-                return (T)(object)(decimal)((decimal)(object)a + (decimal)(object)b);
+                return (T)(object)((decimal)(object)a + (decimal)(object)b);
             else if (XType == typeof(System.Int32))
                 return (T)(object)((Int32)(object)a + (Int32)(object)b);
             else if (XType == typeof(System.Int16))
@@ -491,7 +491,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             else if (XType == typeof(System.Decimal))
             {
                 decimal  x = (decimal)(object)a;
-                decimal ret = x + (decimal)b;
+                decimal ret = x + b;
                 return (T)(object)ret;
             }
             else if (XType == typeof(System.Int32))
@@ -517,16 +517,12 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             else if (typeof(IndexedDouble) == XType)
             {
                 IndexedDouble x = (IndexedDouble)(object)a;
-                // b is boxed and unboxed as int, so the indexed type's own + operator receives an
-                // int.
-                int y = (int)(object)b;
-                return (T)(object)(x + y);
+                return (T)(object)(x + b);
             }
             else if (typeof(IndexedLong) == XType)
             {
                 IndexedLong x = (IndexedLong)(object)a;
-                int y = (int)(object)b;
-                return (T)(object)(x + y);
+                return (T)(object)(x + b);
             }
             else
                 throw new BenchVueException(XType.ToString() + " Data Type is not supported !");
@@ -543,11 +539,11 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             if (XType == typeof(System.Numerics.Complex))
                 throw new BenchVueException(XType.ToString() + " Data Type is not supported !");
             else if (XType == typeof(System.Double))
-                return (T)(object)(Double)((Double)(object)a - (Double)(object)b);
+                return (T)(object)((Double)(object)a - (Double)(object)b);
             else if (XType == typeof(System.Single))
-                return (T)(object)(float)((float)(object)a - (float)(object)b);
+                return (T)(object)((float)(object)a - (float)(object)b);
             else if (XType == typeof(System.Decimal))
-                return (T)(object)(decimal)((decimal)(object)a - (decimal)(object)b);
+                return (T)(object)((decimal)(object)a - (decimal)(object)b);
             else if (XType == typeof(System.Int32))
                 return (T)(object)((Int32)(object)a - (Int32)(object)b);
             else if (XType == typeof(System.Int16))
@@ -622,11 +618,11 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             if (XType == typeof(System.Numerics.Complex))
                 throw new BenchVueException(XType.ToString() + " Data Type is not supported !");
             else if (XType == typeof(System.Double))
-                return (T)(object)(Double)((Double)(object)a * (Double)(object)b);
+                return (T)(object)((Double)(object)a * (Double)(object)b);
             else if (XType == typeof(System.Single))
-                return (T)(object)(Single)((Single)(object)a * (Single)(object)b);
+                return (T)(object)((Single)(object)a * (Single)(object)b);
             else if (XType == typeof(System.Decimal))
-                return (T)(object)(Decimal)((Decimal)(object)a * (Decimal)(object)b);
+                return (T)(object)((Decimal)(object)a * (Decimal)(object)b);
             else if (XType == typeof(System.Int32))
                 return (T)(object)((Int32)(object)a * (Int32)(object)b);
             else if (XType == typeof(System.Int16))
@@ -678,15 +674,14 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             else if (XType == typeof(System.Decimal))
             {
                 decimal x = (decimal)(object)a;
-                decimal ret = x * (decimal)b;
+                decimal ret = x * b;
                 return (T)(object)ret;
             }
             else if (XType == typeof(System.Int32))
             {
                 int x = (Int32)(object)a;
                 int ret = x*b;
-                // The product is already an int, so the extra cast changes nothing.
-                return (T)(object)(int)ret;
+                return (T)(object)ret;
             }
             else if (XType == typeof(System.Int16))
             {
@@ -743,7 +738,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             else if (XType == typeof(System.Decimal))
             {
                 decimal x = (decimal)(object)a;
-                decimal ret = x * (decimal)b;
+                decimal ret = x * b;
                 return (T)(object)ret;
             }
             else if (XType == typeof(System.Int32))
@@ -752,7 +747,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 // For Int32, b is narrowed to int before the multiply, so a factor outside the int
                 // range is truncated to its low 32 bits first.
                 int ret = x * (int)b;
-                return (T)(object)(int)ret;
+                return (T)(object)ret;
             }
             else if (XType == typeof(System.Int16))
             {
@@ -793,11 +788,11 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             if (XType == typeof(System.Numerics.Complex))
                 throw new BenchVueException(XType.ToString() + " Data Type is not supported !");
             else if (XType == typeof(System.Double))
-                return (T)(object)(Double)((Double)(object)a / (Double)(object)b);
+                return (T)(object)((Double)(object)a / (Double)(object)b);
             else if (XType == typeof(System.Single))
-                return (T)(object)(Single)((Single)(object)a / (Single)(object)b);
+                return (T)(object)((Single)(object)a / (Single)(object)b);
             else if (XType == typeof(System.Decimal))
-                return (T)(object)(Decimal)((Decimal)(object)a / (Decimal)(object)b);
+                return (T)(object)((Decimal)(object)a / (Decimal)(object)b);
             else if (XType == typeof(System.Int32))
                 return (T)(object)((Int32)(object)a / (Int32)(object)b);
             else if (XType == typeof(System.Int16))
@@ -852,7 +847,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             else if (XType == typeof(System.Decimal))
             {
                 decimal x = (decimal)(object)a;
-                decimal ret = x / (decimal)b;
+                decimal ret = x / b;
                 return (T)(object)ret;
             }
             else if (XType == typeof(System.Int32))
@@ -916,7 +911,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             else if (XType == typeof(System.Decimal))
             {
                 decimal x = (decimal)(object)a;
-                decimal ret = x / (decimal)b;
+                decimal ret = x / b;
                 return (T)(object)ret;
             }
             else if (XType == typeof(System.Int32))
@@ -1034,8 +1029,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             {
                 // The value is compared through the generic T, so the check uses T's own null
                 // semantics rather than a numeric comparison.
-                var va = a;
-                if (va == null)
+                if (a == null)
                     return true;
                 else
                     return false;
