@@ -66,11 +66,11 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             {
                 ArgMap cmap = (ArgMap)args["Min"];
                 System.Numerics.Complex c = cmap.ToComplex();
-                object o = (object)(c);
+                object o = c;
                 _Min = (Y)o;
                 cmap = (ArgMap)args["Max"];
                 c = cmap.ToComplex();
-                o = (object)(c);
+                o = c;
                 _Max = (Y)o;
 
                 if (args.ContainsKey("BinRanges"))
@@ -81,7 +81,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                     {
                         ArgMap cmap1 = (ArgMap)arglist[i];
                         c = cmap1.ToComplex();
-                        o = (object)(c);
+                        o = c;
                         lstBinRange.Add((Y)o);
                     }
 

@@ -79,7 +79,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 {
                     ArgMap cmap = (ArgMap)args["XStart"];
                     System.Numerics.Complex c = cmap.ToComplex();
-                    object o = (object)(c);
+                    object o = c;
                     // Boxing through object is needed because C# won't cast a concrete type
                     // straight to a type parameter; it throws InvalidCastException if X isn't that
                     // type.
@@ -90,7 +90,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 {
                     ArgMap cmap = (ArgMap)args["XLast"];
                     System.Numerics.Complex c = cmap.ToComplex();
-                    object o = (object)(c);
+                    object o = c;
                     _XLast = (X)o;
                 }
             }
@@ -100,7 +100,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 {
                     ArgMap cmap = (ArgMap)args["XStart"];
                     IndexedDouble c = new IndexedDouble(cmap);
-                    object o = (object)(c);
+                    object o = c;
                     _XStart = (X)o;
                 }
 
@@ -108,7 +108,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 {
                     ArgMap cmap = (ArgMap)args["XLast"];
                     IndexedDouble c = new IndexedDouble(cmap);
-                    object o = (object)(c);
+                    object o = c;
                     _XLast = (X)o;
                 }
             }
@@ -121,7 +121,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 {
                     cmap = (ArgMap)args["XStart"];
                     c = new IndexedLong(cmap);
-                    o = (object)(c);
+                    o = c;
                     _XStart = (X)o;
                 }
 
@@ -129,7 +129,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 {
                     cmap = (ArgMap)args["XLast"];
                     c = new IndexedLong(cmap);
-                    o = (object)(c);
+                    o = c;
                     _XLast = (X)o;
                 }
             }
@@ -173,21 +173,21 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 {
                     ArgMap cmap = (ArgMap)args["Average"];
                     System.Numerics.Complex c = cmap.ToComplex();
-                    object o = (object)(c);
+                    object o = c;
                     _Average = (Y)o;
                 }
                 else if (typeof(IndexedDouble).FullName.CompareTo(yType) == 0)
                 {
                     ArgMap cmap = (ArgMap)args["Average"];
                     IndexedDouble c = new IndexedDouble(cmap);
-                    object o = (object)(c);
+                    object o = c;
                     _Average = (Y)o;
                 }
                 else if (typeof(IndexedLong).FullName.CompareTo(yType) == 0)
                 {
                     ArgMap cmap = (ArgMap)args["Average"];
                     IndexedLong c = new IndexedLong(cmap);
-                    object o = (object)(c);
+                    object o = c;
                     _Average = (Y)o;
                 }
                 else
@@ -330,7 +330,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             {
                 if (((object)_Average) != null)
                 {
-                    object o = (object)_Average;
+                    object o = _Average;
                     IndexedDouble id = (IndexedDouble)o;
                     args.Add("Average", id.ToArgArray());
                 }
@@ -339,7 +339,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             {
                 if (((object)_Average) != null)
                 {
-                    object o = (object)_Average;
+                    object o = _Average;
                     IndexedLong il = (IndexedLong)o;
                     args.Add("Average", il.ToArgArray());
                 }
