@@ -75,7 +75,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         /// </summary>
         public void DisconnectSourceFromService()
         {
-            DisconnectFromApplicationServce();
+            DisconnectFromApplicationService();
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             _CommManager.CallWait(_CommManager.ServiceNode, _SourceName, "DataStreamInteropConnect", args, Constant.DefaultKFCallTimeout);
         }
 
-        private void DisconnectFromApplicationServce()
+        private void DisconnectFromApplicationService()
         {
             ArgMap args = new ArgMap();
             _CommManager.CallWait(_CommManager.ServiceNode, _SourceName, "DataStreamInteropDisconnect", args, Constant.DefaultKFCallTimeout);

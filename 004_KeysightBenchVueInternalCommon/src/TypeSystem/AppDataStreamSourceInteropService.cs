@@ -118,7 +118,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         /// </summary>
         private ArgMap HandleGetTracesIds(ServiceParameters parms)
         {
-            int arg0 = 0;
+            int errorCode = 0;
             ArgMap oRetMap = new ArgMap();
             try
             {
@@ -129,8 +129,8 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
             }
             catch (Exception e)
             {
-                arg0 = -1;
-                oRetMap.Add("ErrorCode", arg0);
+                errorCode = -1;
+                oRetMap.Add("ErrorCode", errorCode);
                 oRetMap.Add("ErrorDescription", e.Message);
             }
             return oRetMap;
@@ -139,21 +139,21 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
 
         private ArgMap HandleGetTraceInfo(ServiceParameters parms)
         {
-            int arg0 = 0;
+            int errorCode = 0;
             ArgMap oRetMap = new ArgMap();
             try
             {
                 // A missing or non-string TraceId gives null here. GetTraceInfo then returns null
                 // or throws, and the catch below turns either case into an ErrorCode reply.
-                string traceiId = parms.Payload["TraceId"] as string;
-                var traceInfo = GetTraceInfo(traceiId);
+                string traceId = parms.Payload["TraceId"] as string;
+                var traceInfo = GetTraceInfo(traceId);
 
                 oRetMap.Add("DataStreamInteropGetTraceInfo", traceInfo.ToArgArray());
             }
             catch (Exception e)
             {
-                arg0 = -1;
-                oRetMap.Add("ErrorCode", arg0);
+                errorCode = -1;
+                oRetMap.Add("ErrorCode", errorCode);
                 oRetMap.Add("ErrorDescription", e.Message);
             }
             return oRetMap;

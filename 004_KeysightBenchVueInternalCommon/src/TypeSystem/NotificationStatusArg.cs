@@ -39,8 +39,8 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         public NotificationStatusArg(string strNotification, long BinaryTime)
         {
             _enumAppStatus = enumAppStatus.eNotification;
-            var  theDataTime =  System.DateTime.FromBinary(BinaryTime);
-            StrNotification = theDataTime.ToString("h:mm:ss.ffff") + "  " + strNotification;
+            var  theDateTime =  System.DateTime.FromBinary(BinaryTime);
+            StrNotification = theDateTime.ToString("h:mm:ss.ffff") + "  " + strNotification;
 
         }
     }

@@ -653,28 +653,28 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
                 return nRet;
             }
 
-            string strVisaXmlFile = "";
+            string strSettingsXmlFile = "";
             // Lookup order for the file: as given, then next to this assembly, then next to the
             // entry executable. The last path is used without checking, so a missing file surfaces
             // as FileNotFoundException.
             if (File.Exists(_SettingsFileName))
             {
-                strVisaXmlFile = _SettingsFileName;
+                strSettingsXmlFile = _SettingsFileName;
             }
 
             else if (File.Exists(AssemblyExecutablePath + _SettingsFileName))
             {
-                strVisaXmlFile = AssemblyExecutablePath + _SettingsFileName;
+                strSettingsXmlFile = AssemblyExecutablePath + _SettingsFileName;
             }
             else
             {
-                strVisaXmlFile = AppExecutablePath + _SettingsFileName;
+                strSettingsXmlFile = AppExecutablePath + _SettingsFileName;
             }
 
             XmlTextReader oXMLReader = null;
             try
             {
-                oXMLReader = new XmlTextReader(strVisaXmlFile);
+                oXMLReader = new XmlTextReader(strSettingsXmlFile);
                 // Disabling the resolver stops external DTDs and entities from being fetched while
                 // the file is parsed.
                 oXMLReader.XmlResolver = null;
@@ -777,7 +777,6 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
         public void Refresh()
         {
             _bInit = false;
-            _InstStaticData = null;
             _InstStaticData = new SortedList<string, InstStaticData>();
         }
     }

@@ -506,7 +506,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem
 
             // Starts empty rather than null, so a missing result gives an empty list, unlike the
             // other getters.
-            List<TraceAnnotation<X>> traceAnnotationList = new List<TraceAnnotation<X>>(); ;
+            List<TraceAnnotation<X>> traceAnnotationList = new List<TraceAnnotation<X>>();
             if (retVal.ContainsKey(_TraceId + "DataStreamInteropGetAnnotations"))
             {
                 ArgList argList = retVal[_TraceId + "DataStreamInteropGetAnnotations"] as ArgList;

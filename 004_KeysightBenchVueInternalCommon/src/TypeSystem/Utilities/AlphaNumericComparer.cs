@@ -18,12 +18,12 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem.Utilities
             // A null sorts before any string.
             if (lhs == null) return rhs == null ? 0 : -1;
             if (rhs == null) return 1;
-            int maxLines = lhs.Length;
-            int maxLines2 = rhs.Length;
+            int lhsLength = lhs.Length;
+            int rhsLength = rhs.Length;
 
             int index = 0;
             int index2 = 0;
-            while (index < maxLines && index2 < maxLines2)
+            while (index < lhsLength && index2 < rhsLength)
             {
                 char c = lhs[index];
                 char c2 = rhs[index2];
@@ -31,16 +31,16 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem.Utilities
                 // Buffers are sized to the whole string and the unused tail stays as '\0'
                 // characters, so string comparison of non-digit runs includes those padding
                 // characters.
-                char[] chars = new char[maxLines];
+                char[] chars = new char[lhsLength];
                 int charsPosition = 0;
-                char[] chars2 = new char[maxLines2];
+                char[] chars2 = new char[rhsLength];
                 int charsPosition2 = 0;
 
                 do
                 {
                     chars[charsPosition++] = c;
                     index++;
-                    if (index >= maxLines)
+                    if (index >= lhsLength)
                         break;
                     c = lhs[index];
                 } while (char.IsDigit(c) == char.IsDigit(chars[0]));
@@ -48,7 +48,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem.Utilities
                 {
                     chars2[charsPosition2++] = c2;
                     index2++;
-                    if (index2 >= maxLines2)
+                    if (index2 >= rhsLength)
                         break;
                     c2 = rhs[index2];
                 } while (char.IsDigit(c2) == char.IsDigit(chars2[0]));
@@ -73,7 +73,7 @@ namespace Keysight.BenchVue.InternalCommon.TypeSystem.Utilities
                     return result;
             }
             // When every compared run ties, the shorter string sorts first; equal lengths give 0.
-            return maxLines - maxLines2;
+            return lhsLength - rhsLength;
         }
     }
 }
