@@ -428,7 +428,7 @@ namespace Keysight.BenchVue.Common.Locator
 							string version = (string)header["Version"];
 							// Only checks that the version parses; a malformed string throws and
 							// skips the whole file.
-							Version t = new Version(version);
+							new Version(version);
 						}
 					}
 
